@@ -179,8 +179,8 @@ public class GameManager : MonoBehaviour
         if (delay.x == 0)
         {
             delay.x = poolDelay;
-            // Advances and wraps the pool index; e.g. with 5 images the index cycles 1, 2, 3, 0.
-            poolIndex.x = Mathf.RoundToInt(Mathf.Repeat(poolIndex.x + 1, gunPool.Length - 1));
+            // Advances and wraps the pool index; e.g. with 5 images the index cycles 1, 2, 3, 4, 0.
+            poolIndex.x = Mathf.RoundToInt(Mathf.Repeat(poolIndex.x + 1, gunPool.Length));
             gunPool[poolIndex.x].sprite = gunSprites[UnityEngine.Random.Range(0, gunSprites.Count)];
             gunPool[poolIndex.x].gameObject.SetActive(true);
             gunPool[poolIndex.x].GetComponent<Animator>().SetTrigger("assemble");
@@ -190,7 +190,7 @@ public class GameManager : MonoBehaviour
             if (delay.y == 0)
             {
                 delay.y = poolDelay;
-                poolIndex.y = Mathf.RoundToInt(Mathf.Repeat(poolIndex.y + 1, cratePool.Length - 1));
+                poolIndex.y = Mathf.RoundToInt(Mathf.Repeat(poolIndex.y + 1, cratePool.Length));
                 cratePool[poolIndex.y].gameObject.SetActive(true);
                 cratePool[poolIndex.y].GetComponent<Animator>().SetTrigger("ship");
             }
@@ -239,11 +239,12 @@ public class GameManager : MonoBehaviour
                 {
                     // The hiring cost is 25% of current money rather than a fixed price, so it is
                     // at least 7500 given the 30000 threshold.
+                    int moneyBefore = gameData.money;
                     gameData.money = Mathf.RoundToInt(gameData.money * 0.75f); //25% finders fee
                     gameData.agents++;
                     moneyCounter.text = gameData.money + "$";
                     b.GetComponentInChildren<Text>().text = gameData.agents.ToString();
-                    LogUpdate("-hired agent for " + Mathf.RoundToInt(gameData.money * 0.75f) + "$");
+                    LogUpdate("-hired agent for " + (moneyBefore - gameData.money) + "$");
                 }
                 break;
 
@@ -323,9 +324,9 @@ public class GameManager : MonoBehaviour
 
     private int CalculateNetProfit(int gross)
     {
-        // Each agent takes 1000 per sale, while the added term is the agent count times 0.05,
-        // rounded, e.g. 0 for 3 agents.
-        gross += Mathf.RoundToInt(gameData.agents * 0.05f) - 1000 * gameData.agents;
+        // Each agent adds 5% of the gross and takes 1000 per sale, e.g. gross 2000 with 3 agents
+        // nets 2000 + 300 - 3000 = -700.
+        gross += Mathf.RoundToInt(gross * gameData.agents * 0.05f) - 1000 * gameData.agents;
         if (gameData.money < 0) gameData.money = int.MaxValue;
         return gross;
     }
