@@ -118,7 +118,11 @@ public static class Program
         if (buttons.TryGetValue(command, out string buttonName))
         {
             Button button = Find<Button>(buttonName);
-            if (words[0] == "activate")
+            if (!button.interactable)
+            {
+                // A button that can't be clicked sends nothing.
+            }
+            else if (words[0] == "activate")
             {
                 game.ToggleActivation(button);
             }
@@ -139,7 +143,7 @@ public static class Program
             game.ToggleAutoSell(autoSell);
             return true;
         }
-        if (command == "sell")
+        if (command == "sell" && game.sellButton.interactable)
         {
             game.Sell();
         }
