@@ -8,15 +8,15 @@ using UnityEngine.UI;
 
 public static class Program
 {
-    private const string Commands = "commands: activate assembler, activate agent, hire assembler, hire agent, fire assembler, fire agent, "
-        + "buy rifle, buy shotgun, risk 0.7, autosell on, autosell off, sell, wait 12, quit";
-
     private static readonly Dictionary<string, string> buttons = new Dictionary<string, string>
     {
         ["activate assembler"] = "AssemblerActivateButton", ["activate agent"] = "AgentActivateButton",
         ["hire assembler"] = "Assembler Button", ["hire agent"] = "Agent Button", ["buy rifle"] = "Assault Rifle Button",
         ["buy shotgun"] = "Shotgun Button", ["fire assembler"] = "Assembler Button", ["fire agent"] = "Agent Button",
     };
+
+    private static readonly string commands = "commands: " + string.Join(", ", buttons.Keys)
+        + ", risk 0.7, autosell on, autosell off, sell, wait 12, quit";
 
     /// <summary>
     /// Starts the scene that the Inspector would hold and returns its GameManager.
@@ -153,13 +153,13 @@ public static class Program
     public static void Main()
     {
         GameManager game = StartScene();
-        Console.WriteLine(Commands);
+        Console.WriteLine(commands);
         string command = "";
         while (command != null && command != "quit")
         {
             if (command != "" && !Play(game, command))
             {
-                Console.WriteLine(Commands);
+                Console.WriteLine(commands);
             }
             foreach (Text text in MonoBehaviour.FindObjectsOfType<Text>())
             {
