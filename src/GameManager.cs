@@ -55,7 +55,7 @@ public class GameManager : MonoBehaviour
     #region DataIO
     private void SaveData()
     {
-        File.WriteAllText(Application.persistentDataPath + "game_data.gd", JsonUtility.ToJson(gameData));
+        File.WriteAllText(Path.Combine(Application.persistentDataPath, "game_data.gd"), JsonUtility.ToJson(gameData));
         Debug.Log("Data Saved");
     }
 
@@ -65,12 +65,12 @@ public class GameManager : MonoBehaviour
     /// </summary>
     private void LoadData()
     {
-        if (File.Exists(Application.persistentDataPath + "game_data.gd"))
+        if (File.Exists(Path.Combine(Application.persistentDataPath, "game_data.gd")))
         {
             GameData loaded = null;
             try
             {
-                loaded = JsonUtility.FromJson<GameData>(File.ReadAllText(Application.persistentDataPath + "game_data.gd"));
+                loaded = JsonUtility.FromJson<GameData>(File.ReadAllText(Path.Combine(Application.persistentDataPath, "game_data.gd")));
             }
             catch (ArgumentException)
             {
@@ -375,7 +375,7 @@ public class GameManager : MonoBehaviour
         moneyCounter.text = gameData.money + "$";
         gunsCounter.text = "next shipment: " + gameData.guns + "/" + shipmentSize;
         shipmentsCounter.text = gameData.shipments + " shipments";
-        sellButton.interactable = gameData.shipments > 0;
+        sellButton.interactable = gameData.autoSell ? false : gameData.shipments > 0;
         riskSlider.value = gameData.risk;
         riskSlider.GetComponentInChildren<Text>().text = Mathf.RoundToInt(gameData.risk * 100) + "%";
         profitCounter.text = "Profit: " + Mathf.RoundToInt(profit * profitScale.Evaluate(gameData.risk)) + "$";

@@ -12,8 +12,8 @@ using Xunit;
 public class GameTests
 {
     private const string StartLog = "-factory opened\n-assemble goods\n-ship them\n-sell at your risk";
-    private static readonly string dataPath = Directory.CreateTempSubdirectory().FullName + "/save";
-    private static readonly string saveFile = dataPath + "game_data.gd";
+    private static readonly string dataPath = Directory.CreateTempSubdirectory().FullName;
+    private static readonly string saveFile = Path.Combine(dataPath, "game_data.gd");
     private static GameManager game;
 
     /// <summary>
