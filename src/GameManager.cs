@@ -340,7 +340,8 @@ public class GameManager : MonoBehaviour
             // agents gives a threshold of 0.4, so about 60% of sales succeed.
             if (UnityEngine.Random.value > gameData.risk - (gameData.agents * 0.02f))
             {
-                gameData.money += CalculateNetProfit(Mathf.RoundToInt(profit * profitScale.Evaluate(gameData.risk)));
+                // Money is clamped so a loss never takes it below zero, nor a gain past int.MaxValue.
+                gameData.money = (int)Math.Clamp((long)gameData.money + CalculateNetProfit(Mathf.RoundToInt(profit * profitScale.Evaluate(gameData.risk))), 0, int.MaxValue);
                 if (src.isPlaying)
                 {
                     src.Stop();

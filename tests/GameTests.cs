@@ -173,6 +173,9 @@ public class GameTests
         Assert.Equal("0 shipments", game.shipmentsCounter.text);
         game.Sell();
         Assert.Equal("0 shipments", game.shipmentsCounter.text);
+        Start("""{"money":500,"shipments":1,"agents":3,"log":""}""");
+        Play("sell");
+        Assert.Equal("0$", game.moneyCounter.text);
     }
 
     [Fact]
