@@ -50,6 +50,8 @@ public class GameManager : MonoBehaviour
         public string log;
         public int assemblers;
         public int agents;
+        public int profitBonus;
+        public List<string> blueprints = new List<string>();
     }
 
     #region DataIO
@@ -78,6 +80,16 @@ public class GameManager : MonoBehaviour
             if (loaded != null)
             {
                 gameData = loaded;
+                // Bought blueprints keep their profit, their goods and their spent buttons.
+                profit += gameData.profitBonus;
+                foreach (Button b in FindObjectsOfType<Button>())
+                {
+                    if (gameData.blueprints.Contains(b.name))
+                    {
+                        b.interactable = false;
+                        gunSprites.Add(b.image.sprite);
+                    }
+                }
                 Debug.Log("Data Loaded");
             }
             else
@@ -252,6 +264,8 @@ public class GameManager : MonoBehaviour
                 if (gameData.money >= 50000)
                 {
                     profit += 2000;
+                    gameData.profitBonus += 2000;
+                    gameData.blueprints.Add(b.name);
                     gameData.money -= 50000;
                     b.interactable = false;
                     LogUpdate("-bought assault rifle blueprint:");
@@ -265,6 +279,8 @@ public class GameManager : MonoBehaviour
                 if (gameData.money >= 100000)
                 {
                     profit += 5000;
+                    gameData.profitBonus += 5000;
+                    gameData.blueprints.Add(b.name);
                     gameData.money -= 100000;
                     b.interactable = false;
                     LogUpdate("-bought shotgun blueprint:");

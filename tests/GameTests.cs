@@ -147,6 +147,11 @@ public class GameTests
         Assert.Equal("Profit: 8000$", game.profitCounter.text);
         Assert.Equal("0$", game.moneyCounter.text);
         Assert.False(Program.Find<Button>("Assault Rifle Button").interactable);
+        Engine.Quit();
+        game = Program.StartScene();
+        Assert.Equal("Profit: 8000$", game.profitCounter.text);
+        Assert.Equal(3, game.gunSprites.Count);
+        Assert.False(Program.Find<Button>("Shotgun Button").interactable);
     }
 
     [Fact]
