@@ -137,7 +137,7 @@ public class GameManager : MonoBehaviour
         {
             // Auto-sell only fires while a sale would not lose money, so agent costs cannot drain
             // money through automatic sales.
-            if (CalculateNetProfit(Mathf.RoundToInt((float)profit * profitScale.Evaluate(gameData.risk))) >= 0)
+            if (CalculateNetProfit(Mathf.RoundToInt(profit * profitScale.Evaluate(gameData.risk))) >= 0)
             {
                 Sell();
             }
